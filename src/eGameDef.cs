@@ -2,12 +2,9 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace BoulderDashPortal.Code
 {
@@ -35,7 +32,7 @@ namespace BoulderDashPortal.Code
         public Texture2D IntroScreen;
         public Texture2D Fade;
         public Texture2D ImageEditor;
-        public eGraphicsDef Gfx = new eGraphicsDef("BoulderDashPortal.xml");
+        public eGraphicsDef Gfx = new eGraphicsDef("BoulderDashPortal.XML");
         private DateTime DT = DateTime.Now;
         private TimeSpan TS = new TimeSpan();
         private int Frames;
@@ -92,7 +89,7 @@ namespace BoulderDashPortal.Code
         public void LoadFromXML()
         {
             eXMLDef XML = new eXMLDef();
-            if(XML.Load("BoulderDashPortal.xml"))
+            if(XML.Load("BoulderDashPortal.XML"))
             {
                 var p = XML.GetPath(null, "/Main/Game", "", false);
                 CaveCount = XML.GetValue(p, "NumberOfCaves", 0);
@@ -112,7 +109,7 @@ namespace BoulderDashPortal.Code
         /// </summary>
         public bool LoadCave(int CaveIndex, bool Init)
         {
-            bool Result = Cave.Load("BoulderDashPortal.xml", CaveIndex);
+            bool Result = Cave.Load("BoulderDashPortal.XML", CaveIndex);
             if(Result)
             {
                 this.CaveIndex = CaveIndex;

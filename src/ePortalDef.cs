@@ -126,8 +126,8 @@ namespace BoulderDashPortal.Code
         public ePortalItemDef Out = null;
         public eElementTypeDef ElementType = eElementTypeDef.etEmptySpace;
         public eMoveDirection MoveDirection = eMoveDirection.mdNone;
-        public eAnimationID AnimationIDIn = eAnimationID.aidNone;
-        public eAnimationID AnimationIDOut = eAnimationID.aidNone;
+        public eAnimationID AnimationIDIn = eAnimationID.aNone;
+        public eAnimationID AnimationIDOut = eAnimationID.aNone;
 
         public ePortalDef(eCaveDef Cave)
         {
@@ -215,7 +215,7 @@ namespace BoulderDashPortal.Code
                 Status = ePortalStatusDef.psNone;
                 In = Out = null;
                 this.ElementType = eElementTypeDef.etEmptySpace;
-                AnimationIDIn = AnimationIDOut = eAnimationID.aidNone;
+                AnimationIDIn = AnimationIDOut = eAnimationID.aNone;
                 this.MoveDirection = eMoveDirection.mdNone;
             }
 

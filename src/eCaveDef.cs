@@ -139,12 +139,12 @@ namespace BoulderDashPortal.Code
             Node = Doc.GetPath(null, "/Main/Caves/Cave", "Index=" + CaveIndex.ToString(), true);
 
             // The stored colour schema is read before InnerText is cleared, because clearing the
-            // node removes all its child elements.
+            // node removes all its child elements. Its XML is kept whole, name and aliases.
             if (Node != null)
             {
                 N = Doc.GetPath(Node, "ColorSchema", "", false);
                 if (N != null)
-                    ColorSchemaName = N.InnerText;
+                    ColorSchemaName = N.InnerXml;
 
                 Node.InnerText = "";
             }
@@ -166,13 +166,13 @@ namespace BoulderDashPortal.Code
             Doc.SetValue(N, "TimeValue", Info.TimeValue.ToString());
             Doc.SetValue(N, "BonusLifes", Info.BonusLifes.ToString());
 
-            // Only the schema text is written back. Loaded Colors and ColorSchemaName are not
-            // saved from here.
+            // The stored schema is written back as it was. Loaded Colors and ColorSchemaName are
+            // not saved from here.
             if (ColorSchemaName != "")
             {
                 N = Doc.GetPath(Node, "ColorSchema", "", true);
                 if (N != null)
-                    N.InnerText = ColorSchemaName;
+                    N.InnerXml = ColorSchemaName;
             }
 
             N = Doc.GetPath(Node, "Data", "", true);

@@ -400,7 +400,7 @@ namespace BoulderDashPortal.Code
 				// When no amoeba cell could grow during this tick, it turns into diamonds on the
 				// next scan. With no amoeba in the cave, the scan still leaves aAmoebaCanExpand
 				// false, so this also raises the transform flag and stops the sound.
-				if (!this.aAmoebaTransform && this.aAmoebaCanExpand)
+				if (!this.aAmoebaTransform && !this.aAmoebaCanExpand)
 				{
 					this.aAmoebaTransformElement = eElementTypeDef.etDiamond;
 					this.aAmoebaTransform = true;

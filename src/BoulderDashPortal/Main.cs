@@ -37,7 +37,7 @@ namespace BoulderDashPortal
             if (XML.Load("BoulderDashPortal.XML"))
             {
                 XmlNode xNode = XML.GetPath(null, "/Main/Settings", "", false);
-                FullScreen = XML.GetValue(xNode, "FullScreen", true);
+                FullScreen = XML.GetValue(xNode, "FullScreen", false);
             }
 
             int Width = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;

@@ -91,13 +91,14 @@ namespace BoulderDashPortal.Code
                     MatrixIndex++;
                 }
 
+                // The call after the last batch is marked clears that batch too and ends the intro.
                 if(CycleIndex < Cycles)
                 {
                     CycleIndex++;
-                    if(CycleIndex >= Cycles)
-                    {
-                        Status = eCaveIntroStatusDef.cisNone;
-                    }
+                }
+                else
+                {
+                    Status = eCaveIntroStatusDef.cisNone;
                 }
             }
         }

@@ -50,6 +50,7 @@ namespace BoulderDashPortal.Code
         private int DemoTextColorValue;
         private int DemoTextColorValueDir = 8;
         public eEditorDef Editor;
+        public eCaveIntroDef CaveIntro = new eCaveIntroDef();
 
 
         /* **********************************************************
@@ -127,6 +128,8 @@ namespace BoulderDashPortal.Code
                     CaveEngine.aAmoebaSoundActivated = false;
                     FlashIndex = 0;
                     Colors.SetColorScheme(ref ImageElements, "Gfx/Elements.png", Cave.ColorSchemaName, Cave.Colors);
+                    // About a second of cave cycles reveals the cave.
+                    CaveIntro.Init(Cave, 7);
                 }
             }
             return Result;
@@ -200,6 +203,7 @@ namespace BoulderDashPortal.Code
                 {
                     GameIndex = 0;
                     CaveEngine.NextCycle();
+                    CaveIntro.Do();
                 }
             }
             // The modulo on both indices is redundant after the wrap above but keeps the values
@@ -216,7 +220,7 @@ namespace BoulderDashPortal.Code
                 for(X = View.FirstCellX; X < View.EndCellX; X++)
                 {
                     DrawX = View.Xpos - View.LeftOffset + ((X - View.FirstCellX) * Gfx.CellSize);
-                    // Layers A, B and C are drawn in that order, so a later layer paints over an
+                    // Layers A, B, C and D are drawn in that order, so a later layer paints over an
                     // earlier one in the same cell.
                     if(Cave.Cell[X, Y].AnimationA.AnimationID != eAnimationID.aNone)
                     {
@@ -241,6 +245,15 @@ namespace BoulderDashPortal.Code
                     if(Cave.Cell[X, Y].AnimationC.AnimationID != eAnimationID.aNone)
                     {
                         RD = Gfx.CalcDrawRect(Cave.Cell[X, Y].AnimationC, DrawX, DrawY);
+                        RD = View.CalcRect(RD);
+                        if(RD.Target.Width > 0 && RD.Target.Height > 0)
+                        {
+                            spriteBatch.Draw(ImageElements, RD.Target, RD.Source, Color.White);
+                        }
+                    }
+                    if(Cave.Cell[X, Y].AnimationD.AnimationID != eAnimationID.aNone)
+                    {
+                        RD = Gfx.CalcDrawRect(Cave.Cell[X, Y].AnimationD, DrawX, DrawY);
                         RD = View.CalcRect(RD);
                         if(RD.Target.Width > 0 && RD.Target.Height > 0)
                         {

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using BoulderDashPortal.Code;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 // The game reads and writes its files relative to the working directory, so tests run one at a time.
@@ -68,6 +70,30 @@ namespace BoulderDashPortal.Tests
         {
             Game.CaveEngine.SetKeyboard(Left, Right, Up, Down, Control, Shift);
             Game.CaveEngine.NextCycle();
+        }
+
+        static SpriteBatch Batch;
+
+        /// <summary>
+        /// Draws Frames frames of play as Main.Draw does, on a graphics device of a window that is
+        /// never shown (the tests run under Xvfb); fonts stay unset, so no text is drawn.
+        /// </summary>
+        public static void Draw(eGameDef Game, int Frames)
+        {
+            if (Batch == null)
+            {
+                GraphicsDeviceManager Graphics = new GraphicsDeviceManager(new Microsoft.Xna.Framework.Game());
+                ((IGraphicsDeviceManager)Graphics).CreateDevice();
+                Batch = new SpriteBatch(Graphics.GraphicsDevice);
+            }
+            Game.spriteBatch = Batch;
+            Game.ImageElements = new Texture2D(Batch.GraphicsDevice, 1, 1);
+            for (int I = 0; I < Frames; I++)
+            {
+                Batch.Begin();
+                Game.DrawCave();
+                Batch.End();
+            }
         }
 
         public static eElementTypeDef At(eGameDef Game, int X, int Y)

@@ -72,6 +72,21 @@ namespace BoulderDashPortal.Tests
             Game.CaveEngine.NextCycle();
         }
 
+        /// <summary>
+        /// Cave 1 of the shipped file from the inbox to the outbox, one letter a cycle: five
+        /// diamonds on the way.
+        /// </summary>
+        public const string CaveOneRoute = "RRRRRRRURDDDDDLLLDDDRURRRRDDRRRRR";
+
+        /// <summary>
+        /// One cycle a letter (L, R, U, D) with that arrow held.
+        /// </summary>
+        public static void Keys(eGameDef Game, string Moves)
+        {
+            foreach (char M in Moves)
+                Step(Game, Left: M == 'L', Right: M == 'R', Up: M == 'U', Down: M == 'D');
+        }
+
         static SpriteBatch Batch;
 
         /// <summary>

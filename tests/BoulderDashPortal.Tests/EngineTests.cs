@@ -9,16 +9,6 @@ namespace BoulderDashPortal.Tests
     /// </summary>
     public class EngineTests
     {
-        static int Count(eGameDef Game, eElementTypeDef Type)
-        {
-            return Game.Cave.Cell.Cast<eCellDef>().Count(C => C.ElementType == Type);
-        }
-
-        static void Cycles(eGameDef Game, int Count)
-        {
-            for (int I = 0; I < Count; I++) Game.CaveEngine.NextCycle();
-        }
-
         [Fact]
         public void RockfordDigsAndCollectsDiamondsAndTheMinimumOpensTheOutboxWithOneFlash()
         {
@@ -87,7 +77,7 @@ namespace BoulderDashPortal.Tests
             Assert.Equal(eElementTypeDef.etEmptySpace, Play.At(Game, 2, 2));
             Assert.False(Game.CaveEngine.aRockfordIsDead);
 
-            Cycles(Game, 2);
+            Play.Cycles(Game, 2);
             Assert.True(Game.CaveEngine.aRockfordIsDead);
         }
 
@@ -121,69 +111,66 @@ namespace BoulderDashPortal.Tests
             Game.CaveEngine.NextCycle();
 
             Assert.True(Game.CaveEngine.aRockfordIsDead);
-            Assert.Equal(0, Count(Game, eElementTypeDef.etFirefly));
+            Assert.Equal(0, Play.Count(Game, eElementTypeDef.etFirefly));
             Assert.Equal(eElementTypeDef.etEmptySpace, Play.At(Game, 2, 1));
         }
 
         [Fact]
         public void BoulderFallingOnAButterflyLeavesNineDiamonds()
         {
-            eGameDef Game = Play.Start(Play.Cave("",
+            eGameDef Game = Play.Loaded("",
                 "SSSSSSS",
                 "S  B  S",
                 "S     S",
                 "S  X  S",
                 "S     S",
-                "SSSSSSS"));
-            Assert.True(Game.LoadCave(1, true));
+                "SSSSSSS");
 
-            Cycles(Game, 2);
+            Play.Cycles(Game, 2);
 
-            Assert.Equal(0, Count(Game, eElementTypeDef.etButterfly));
-            Assert.Equal(9, Count(Game, eElementTypeDef.etDiamond));
+            Assert.Equal(0, Play.Count(Game, eElementTypeDef.etButterfly));
+            Assert.Equal(9, Play.Count(Game, eElementTypeDef.etDiamond));
         }
 
         [Fact]
         public void MagicWallTurnsAFallingBoulderIntoADiamondUntilItsLimitRunsOut()
         {
-            eGameDef Game = Play.Start(Play.Cave("<MagicWallLimit>3</MagicWallLimit>",
+            eGameDef Game = Play.Loaded("<MagicWallLimit>3</MagicWallLimit>",
                 "SSSSS",
                 "S B S",
                 "S   S",
                 "SMMMS",
                 "S   S",
                 "S   S",
-                "SSSSS"));
-            Assert.True(Game.LoadCave(1, true));
+                "SSSSS");
 
-            Cycles(Game, 2);
+            Play.Cycles(Game, 2);
             Assert.True(Game.CaveEngine.aMagicWallActive);
             Assert.Equal(eElementTypeDef.etDiamond, Play.At(Game, 2, 4));
 
-            Cycles(Game, 3);
+            Play.Cycles(Game, 3);
             Assert.False(Game.CaveEngine.aMagicWallActive);
             Game.Cave.Cell[2, 1].ElementType = eElementTypeDef.etBoulder;
-            Cycles(Game, 3);
-            Assert.Equal(0, Count(Game, eElementTypeDef.etBoulder));
-            Assert.Equal(1, Count(Game, eElementTypeDef.etDiamond));
+            Play.Cycles(Game, 3);
+            Assert.Equal(0, Play.Count(Game, eElementTypeDef.etBoulder));
+            Assert.Equal(1, Play.Count(Game, eElementTypeDef.etDiamond));
         }
 
         [Fact]
         public void ExpandingWallGrowsSidewaysIntoEmptySpaceOnly()
         {
-            eGameDef Game = Play.Start(Play.Cave("",
+            eGameDef Game = Play.Loaded("",
                 "SSSSSSS",
                 "S. E  S",
                 "S     S",
                 "SSSSSSS",
-                "SSSSSSS"));
-            Assert.True(Game.LoadCave(1, true));
+                "SSSSSSS");
 
-            Cycles(Game, 3);
+            Play.Cycles(Game, 3);
 
             Assert.Equal(eElementTypeDef.etDirt, Play.At(Game, 1, 1));
             Assert.True(new[] { 2, 3, 4, 5 }.All(X => Play.At(Game, X, 1) == eElementTypeDef.etExpandWall));
-            Assert.Equal(4, Count(Game, eElementTypeDef.etExpandWall));
+            Assert.Equal(4, Play.Count(Game, eElementTypeDef.etExpandWall));
         }
 
         [Fact]
@@ -206,17 +193,17 @@ namespace BoulderDashPortal.Tests
             Assert.Equal(5, Portal.Blue.X);
 
             Play.Keys(Game, "LLL");
-            Cycles(Game, 2);
+            Play.Cycles(Game, 2);
 
             Assert.Equal(4, Game.CaveEngine.RockfordX);
             Assert.Equal(eElementTypeDef.etRockford, Play.At(Game, 4, 1));
-            Assert.Equal(1, Count(Game, eElementTypeDef.etRockford));
+            Assert.Equal(1, Play.Count(Game, eElementTypeDef.etRockford));
         }
 
         [Fact]
         public void TimeRunsOutAfterTimeLimitCyclesAndNothingMovesAfter()
         {
-            eGameDef Game = Play.Start(Play.Cave("<TimeLimit>4</TimeLimit>",
+            eGameDef Game = Play.Loaded("<TimeLimit>4</TimeLimit>",
                 "SSSSS",
                 "S B S",
                 "S   S",
@@ -224,14 +211,13 @@ namespace BoulderDashPortal.Tests
                 "S   S",
                 "S   S",
                 "S   S",
-                "SSSSS"));
-            Assert.True(Game.LoadCave(1, true));
+                "SSSSS");
 
-            Cycles(Game, 4);
+            Play.Cycles(Game, 4);
             Assert.Equal(0, Game.CaveEngine.aTime);
             Assert.Equal(eElementTypeDef.etBoulder, Play.At(Game, 2, 4));
 
-            Cycles(Game, 3);
+            Play.Cycles(Game, 3);
             Assert.Equal(0, Game.CaveEngine.aTime);
             Assert.Equal(eElementTypeDef.etBoulder, Play.At(Game, 2, 4));
         }
@@ -242,20 +228,19 @@ namespace BoulderDashPortal.Tests
             int[] Passed = new int[2];
             for (int Run = 0; Run < 2; Run++)
             {
-                eGameDef Game = Play.Start(Play.Cave("<SlimePermeability>5</SlimePermeability>",
+                eGameDef Game = Play.Loaded("<SlimePermeability>5</SlimePermeability>",
                     "SSSSS",
                     "S B S",
                     "S L S",
                     "S   S",
                     "S   S",
-                    "SSSSS"));
-                Assert.True(Game.LoadCave(1, true));
+                    "SSSSS");
                 while (Passed[Run] < 100 && Play.At(Game, 2, 1) == eElementTypeDef.etBoulder)
                 {
                     Game.CaveEngine.NextCycle();
                     Passed[Run]++;
                 }
-                Cycles(Game, 2);
+                Play.Cycles(Game, 2);
                 Assert.Equal(eElementTypeDef.etSlime, Play.At(Game, 2, 2));
                 Assert.Equal(eElementTypeDef.etBoulder, Play.At(Game, 2, 4));
             }

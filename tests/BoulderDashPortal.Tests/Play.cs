@@ -46,12 +46,21 @@ namespace BoulderDashPortal.Tests
         }
 
         /// <summary>
-        /// Loads a cave written by Cave and runs it until Rockford stands in the inbox's cell.
+        /// Starts the game on a cave written by Cave and loads it for play as Main does.
         /// </summary>
-        public static eGameDef Hatched(string Info, params string[] Rows)
+        public static eGameDef Loaded(string Info, params string[] Rows)
         {
             eGameDef Game = Start(Cave(Info, Rows));
             Assert.True(Game.LoadCave(1, true));
+            return Game;
+        }
+
+        /// <summary>
+        /// Loaded, then run until Rockford stands in the inbox's cell.
+        /// </summary>
+        public static eGameDef Hatched(string Info, params string[] Rows)
+        {
+            eGameDef Game = Loaded(Info, Rows);
             Hatch(Game);
             return Game;
         }
@@ -109,6 +118,16 @@ namespace BoulderDashPortal.Tests
                 Game.DrawCave();
                 Batch.End();
             }
+        }
+
+        public static void Cycles(eGameDef Game, int Count)
+        {
+            for (int I = 0; I < Count; I++) Game.CaveEngine.NextCycle();
+        }
+
+        public static int Count(eGameDef Game, eElementTypeDef Type)
+        {
+            return Game.Cave.Cell.Cast<eCellDef>().Count(C => C.ElementType == Type);
         }
 
         public static eElementTypeDef At(eGameDef Game, int X, int Y)

@@ -437,9 +437,9 @@ namespace BoulderDashPortal.Code
 
         /// <summary>
         /// Called once per frame. A run is only written when the state changes, and it is written
-        /// with the previous state's code and length. The very first change after RecordInit writes
-        /// "0:0;", because the count starts at 0. For example, three idle frames followed by Left
-        /// held produce "0:0;0:3;".
+        /// with the previous state's code and length. A change on the very first frame after
+        /// RecordInit has no run behind it and writes nothing. For example, three idle frames
+        /// followed by Left held produce "0:3;".
         /// </summary>
         public void Record(bool Left, bool Right, bool Up, bool Down,
                                         bool Control, bool Shift)
@@ -460,7 +460,8 @@ namespace BoulderDashPortal.Code
                 Code |= System.Convert.ToInt32(PControl)<<1;    // 000010 -  2
                 Code |= System.Convert.ToInt32(PShift);        // 000001 -  1
                 
-                RecordData+=Code.ToString()+":"+
+                if(RecordCount>0)
+                    RecordData+=Code.ToString()+":"+
                         RecordCount.ToString()+";";
                 // The frame that triggered the change is the first frame of the new run, so
                 // counting restarts at 1 rather than 0.

@@ -35,6 +35,20 @@ namespace BoulderDashPortal.Tests
         }
 
         [Fact]
+        public void AKeyHeldOnTheFirstRecordedFrameReplaysOnThatFrame()
+        {
+            eDemoDef Demo = Play.Start().Cave.Demo;
+            Demo.RecordInit();
+            Demo.Record(false, true, false, false, false, false);
+            Demo.RecordFinish();
+            Demo.Save("BoulderDashPortal.XML", 1, double.MaxValue);
+
+            Demo.InitPlay();
+            Demo.Play(out _, out bool Right, out _, out _, out _, out _);
+            Assert.True(Right);
+        }
+
+        [Fact]
         public void ShippedDemoOfCaveOneReplaysToTheOutbox()
         {
             eGameDef Game = Play.Start();

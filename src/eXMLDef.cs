@@ -93,12 +93,12 @@ namespace BoulderDashPortal.Code
                             {
                                 if (i == Fields.Count() - 1)
                                 {
-                                    // Splits on '=' and copies the right side verbatim, so for
-                                    // "id='1'" the new attribute value keeps the quotes; an
+                                    // Splits on '=' and drops the quotes around the right side,
+                                    // so "id='1'" gives the value 1 that the predicate matches; an
                                     // Attribute with no '=' throws here.
                                     string[] Fields2 = Attribute.Split('=');
                                     XmlAttribute Attr = XML.CreateAttribute(Fields2[0]);
-                                    Attr.Value = Fields2[1];
+                                    Attr.Value = Fields2[1].Trim('"', '\'');
                                     Result.Attributes.Append(Attr);
                                 }
                             }

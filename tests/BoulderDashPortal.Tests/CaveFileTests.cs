@@ -26,5 +26,14 @@ namespace BoulderDashPortal.Tests
             Assert.True(Saved.Load("BoulderDashPortal.XML", 4));
             Assert.Equal(eElementTypeDef.etWall, Saved.Cell[3, 3].ElementType);
         }
+
+        [Fact]
+        public void AutoCreateWithAQuotedPredicateFindsTheElementItCreated()
+        {
+            eXMLDef Doc = new eXMLDef();
+            Doc.GetPath(null, "/Main/Schema", "Name=\"Dark\"", true);
+            Doc.GetPath(null, "/Main/Schema", "Name=\"Dark\"", true);
+            Assert.Equal(1, Doc.XML.SelectNodes("/Main/Schema[@Name='Dark']").Count);
+        }
     }
 }

@@ -679,8 +679,8 @@ namespace BoulderDashPortal.Code
         if(!System.IO.File.Exists(FileName)) return;
         
         if(Schema=="") return;
-        // The schema is only re-read when its name changes. Substitute then keeps the earlier
-        // defaults, and UpdateAliases writes the alias colours over them again.
+        // The schema is only re-read when its name changes or UpdateAliases has written over its
+        // defaults.
         if(Schema==SchemaName) return;
         
         if(!XML.Load(FileName)) return;
@@ -733,7 +733,10 @@ namespace BoulderDashPortal.Code
             for(int I=0;I<CaveColors.Count;I++)
                 for(int J=0;J<Substitute.Count;J++)
                     if(Substitute[J].ToColor.Name==CaveColors[I].Name)
+                    {
                         Substitute[J].ToColor.Set(CaveColors[I].Value);
+                        SchemaName="";
+                    }
         }
         
         public void SetColorScheme(ref Texture2D Tex, string FileName,
@@ -793,6 +796,9 @@ namespace BoulderDashPortal.Code
             // The texture is built by encoding to PNG in memory and loading it through
             // Texture2D.FromStream.
             NewBitmap.Save(MS,ImageFormat.Png);
+            NewBitmap.Dispose();
+            MS.Position=0;
+            if(Tex!=null) Tex.Dispose();
             Tex=Texture2D.FromStream(GD, MS);
             MS.Close();    
         }

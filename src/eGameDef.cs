@@ -80,7 +80,7 @@ namespace BoulderDashPortal.Code
             LoadFromXML();
             DemoTextColorValue = 0;
 
-            Colors = new eColorsDef("Gfs/Elements.PNG");
+            Colors = new eColorsDef("Gfx/Elements.png");
             Editor = new eEditorDef(Gfx.CellSize, View, Cave);
         }
 

@@ -1073,22 +1073,18 @@ namespace BoulderDashPortal.Code
 								switch (this.Cave.Cell[X + i, Y + j].ElementType)
 								{
 									case eElementTypeDef.etEmptySpace:
-										bFlag = bFlag;
 										SpaceAnimationID = eAnimationID.aEmptySpace;
 										SoundElementID = eSoundElementDef.seRockfordMove;
 										break;
 									case eElementTypeDef.etDirt:
-										bFlag = bFlag;
 										SpaceAnimationID = eAnimationID.aDirt;
 										SoundElementID = eSoundElementDef.seRockfordMove;
 										break;
 									case eElementTypeDef.etDiamond:
-										bFlag = bFlag;
 										SpaceAnimationID = eAnimationID.aDiamond;
 										SoundElementID = eSoundElementDef.seDiamondGet;
 										break;
 									case eElementTypeDef.etOutbox:
-										bFlag = bFlag;
 										SpaceAnimationID = eAnimationID.aOutboxActive;
 										break;
 
@@ -1189,7 +1185,7 @@ namespace BoulderDashPortal.Code
 		private void fExplosion(int X, int Y, eElementTypeDef NewElementType)
 		{
 			eAnimationID AnimationID;
-			int i, j, x, y;
+			int i, x, y;
 
 			switch (NewElementType)
 			{
@@ -1454,7 +1450,7 @@ namespace BoulderDashPortal.Code
 		{
 			eAnimationID AnimationID;
 			int MoveDirection;
-			int i, j, x, y;
+			int i, x, y;
 			bool bExplosion = false;
 			eElementTypeDef NewElementType = eElementTypeDef.etEmptySpace;
 
@@ -1583,7 +1579,7 @@ namespace BoulderDashPortal.Code
 		{
 			eAnimationID AnimationID;
 			int MoveDirection;
-			int i, j, x, y;
+			int i, x, y;
 			bool bExplosion = false;
 			bool bFlag = false;
 			eElementTypeDef NewElementType = eElementTypeDef.etEmptySpace;

@@ -1449,7 +1449,7 @@ namespace BoulderDashPortal.Code
 		private void fFireflyOrButterfly(int X, int Y, eElementTypeDef ElementType)
 		{
 			eAnimationID AnimationID;
-			int MoveDirection;
+			int Turn;
 			int i, x, y;
 			bool bExplosion = false;
 			eElementTypeDef NewElementType = eElementTypeDef.etEmptySpace;
@@ -1457,20 +1457,20 @@ namespace BoulderDashPortal.Code
 			switch (ElementType)
 			{
 				case eElementTypeDef.etButterfly:
-					MoveDirection = 1;
+					Turn = 1;
 					AnimationID = eAnimationID.aButterfly;
 					NewElementType = eElementTypeDef.etDiamond;
 					break;
 
 				case eElementTypeDef.etFirefly:
-					MoveDirection = -1;
+					Turn = -1;
 					AnimationID = eAnimationID.aFirefly;
 					NewElementType = eElementTypeDef.etEmptySpace; //N/A
 					break;
 
 				default:
 					AnimationID = eAnimationID.aNone;
-					MoveDirection = 0; //N/A
+					Turn = 0; //N/A
 					break;
 			}
 
@@ -1504,7 +1504,7 @@ namespace BoulderDashPortal.Code
 				i = (int)this.Cave.Cell[X, Y].MoveDirection - 1;
 
 				// try to make a left turn
-				i += MoveDirection;
+				i += Turn;
 				if (i < 0)
 				{
 					i = 3;
@@ -1529,7 +1529,7 @@ namespace BoulderDashPortal.Code
 				}
 				else // go-forward
 					{
-					i -= MoveDirection;
+					i -= Turn;
 					if (i < 0)
 					{
 						i = 3;
@@ -1554,7 +1554,7 @@ namespace BoulderDashPortal.Code
 					}
 					else  // try to make a right turn
 						{
-						i -= MoveDirection;
+						i -= Turn;
 						if (i < 0)
 						{
 							i = 3;
@@ -1578,7 +1578,7 @@ namespace BoulderDashPortal.Code
 		private void fFireflyOrButterfly_v2(int X, int Y, eElementTypeDef ElementType)
 		{
 			eAnimationID AnimationID;
-			int MoveDirection;
+			int Turn;
 			int i, x, y;
 			bool bExplosion = false;
 			bool bFlag = false;
@@ -1587,20 +1587,20 @@ namespace BoulderDashPortal.Code
 			switch (ElementType)
 			{
 				case eElementTypeDef.etButterfly:
-					MoveDirection = 1;
+					Turn = 1;
 					AnimationID = eAnimationID.aButterfly;
 					NewElementType = eElementTypeDef.etDiamond;
 					break;
 
 				case eElementTypeDef.etFirefly:
-					MoveDirection = -1;
+					Turn = -1;
 					AnimationID = eAnimationID.aFirefly;
 					NewElementType = eElementTypeDef.etEmptySpace; //N/A
 					break;
 
 				default:
 					AnimationID = eAnimationID.aNone;
-					MoveDirection = 0; //N/A
+					Turn = 0; //N/A
 					break;
 			}
 
@@ -1633,7 +1633,7 @@ namespace BoulderDashPortal.Code
 				i = (int)this.Cave.Cell[X, Y].MoveDirection - 1;
 
 				// try to make a left turn
-				i += MoveDirection;
+				i += Turn;
 				if (i < 0)
 				{
 					i = 3;
@@ -1676,7 +1676,7 @@ namespace BoulderDashPortal.Code
 					
 				if (!bFlag)
 				{
-					i -= MoveDirection;
+					i -= Turn;
 					if (i < 0)
 					{
 						i = 3;
@@ -1719,7 +1719,7 @@ namespace BoulderDashPortal.Code
 				}
 				if (!bFlag)
 				{
-					i -= MoveDirection;
+					i -= Turn;
 					if (i < 0)
 					{
 						i = 3;

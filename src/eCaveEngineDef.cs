@@ -130,7 +130,7 @@ namespace BoulderDashPortal.Code
 
 			// time
 			this.aTime = Cave.Info.TimeLimit;
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < this.aTimeoutPlayed.Length; i++)
 			{
 				this.aTimeoutPlayed[i] = false;
 			}
@@ -1211,7 +1211,7 @@ namespace BoulderDashPortal.Code
 			this.Cave.Cell[X, Y].AnimationA.Set(AnimationID, eAnimationType.atStatic);
 			this.Cave.Cell[X, Y].AnimationB.None();
 
-			for (i = 0; i < 8; i++)
+			for (i = 0; i < this.Box8.Length; i++)
 			{
 				x = X + this.Box8[i].DX;
 				y = Y + this.Box8[i].DY;
@@ -1474,7 +1474,7 @@ namespace BoulderDashPortal.Code
 					break;
 			}
 
-			for (i = 0; i < 4; i++)
+			for (i = 0; i < this.Box4.Length; i++)
 			{
 				x = this.Box4[i].DX;
 				y = this.Box4[i].DY;
@@ -1604,7 +1604,7 @@ namespace BoulderDashPortal.Code
 					break;
 			}
 
-			for (i = 0; i < 4; i++)
+			for (i = 0; i < this.Box4.Length; i++)
 			{
 				x = this.Box4[i].DX;
 				y = this.Box4[i].DY;
@@ -1785,7 +1785,7 @@ namespace BoulderDashPortal.Code
 				// A larger AmoebaSpeedIndex makes growth less likely on each tick, assuming Number
 				// returns 0 about one time in its argument.
 				bFlag = this.eRandom.Number(this.Cave.Info.AmoebaSpeedIndex) == 0;
-				for (i = 0; i < 4; i++)
+				for (i = 0; i < this.Box4.Length; i++)
 				{
 					x = this.Box4[i].DX;
 					y = this.Box4[i].DY;

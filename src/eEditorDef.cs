@@ -109,7 +109,7 @@ namespace BoulderDashPortal.Code {
       PaletteSizeX = 2;
       // The palette has two columns, so 16 items make 8 rows. With an odd count, integer division
       // drops the last item from the clickable area.
-      PaletteSizeY = PaletteItems.Count / 2;
+      PaletteSizeY = PaletteItems.Count / PaletteSizeX;
       MouseCursorElement = new eMouseCursorDef(0, 0, 56, 56);
       MouseCursorArrow = new eMouseCursorDef(56, 0, 17, 23);
       // Ctrl+N builds its new cave from these sizes, starting at the current cave's size.

@@ -341,8 +341,8 @@ namespace BoulderDashPortal.Code
             for(i = 0; i < Editor.PaletteItems.Count; i++)
             {
                 // Palette is laid out two items per row.
-                X = Editor.PaletteXpos + ((i % 2) * Gfx.CellSize);
-                Y = Editor.PaletteYpos + ((i / 2) * Gfx.CellSize);
+                X = Editor.PaletteXpos + ((i % Editor.PaletteSizeX) * Gfx.CellSize);
+                Y = Editor.PaletteYpos + ((i / Editor.PaletteSizeX) * Gfx.CellSize);
                 RD = Gfx.CalcDrawRect(Editor.PaletteItems[i].ElementAnimation, X, Y);
                 spriteBatch.Draw(ImageElements, RD.Target, RD.Source, Color.White);
             }
@@ -352,8 +352,8 @@ namespace BoulderDashPortal.Code
                 {
                     // The selection frame is drawn 4 pixels up and left of the palette item so it
                     // surrounds it.
-                    Editor.MouseCursorElement.Target.X = Editor.PaletteXpos + ((i % 2) * Gfx.CellSize) - 4;
-                    Editor.MouseCursorElement.Target.Y = Editor.PaletteYpos + ((i / 2) * Gfx.CellSize) - 4;
+                    Editor.MouseCursorElement.Target.X = Editor.PaletteXpos + ((i % Editor.PaletteSizeX) * Gfx.CellSize) - 4;
+                    Editor.MouseCursorElement.Target.Y = Editor.PaletteYpos + ((i / Editor.PaletteSizeX) * Gfx.CellSize) - 4;
                     spriteBatch.Draw(ImageEditor, Editor.MouseCursorElement.Target, Editor.MouseCursorElement.Source, Color.Blue);
                 }
             }

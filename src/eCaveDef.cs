@@ -121,7 +121,7 @@ namespace BoulderDashPortal.Code
             int X, Y;
             string S;
 
-            string ColorSchemaName = "";
+            string ColorSchemaXml = "";
 
             // An existing file is loaded first, so other caves and game data in it are kept and
             // only this cave's node is rewritten.
@@ -144,7 +144,7 @@ namespace BoulderDashPortal.Code
             {
                 N = Doc.GetPath(Node, "ColorSchema", "", false);
                 if (N != null)
-                    ColorSchemaName = N.InnerXml;
+                    ColorSchemaXml = N.InnerXml;
 
                 Node.InnerText = "";
             }
@@ -168,11 +168,11 @@ namespace BoulderDashPortal.Code
 
             // The stored schema is written back as it was. Loaded Colors and ColorSchemaName are
             // not saved from here.
-            if (ColorSchemaName != "")
+            if (ColorSchemaXml != "")
             {
                 N = Doc.GetPath(Node, "ColorSchema", "", true);
                 if (N != null)
-                    N.InnerXml = ColorSchemaName;
+                    N.InnerXml = ColorSchemaXml;
             }
 
             N = Doc.GetPath(Node, "Data", "", true);

@@ -124,9 +124,9 @@ namespace BoulderDashPortal.Code
         /// </summary>
         public void Calc(int InRockfordX, int InRockfordY, int OutRockfordX, int OutRockfordY, int Size)
         {
-            int OutSize = (int)((((double)OutRockfordX * CellSize - (double)InRockfordX * CellSize) * Size / CellSize) + (double)InRockfordX * CellSize);
-            int OutSizeY = (int)((((double)OutRockfordY * CellSize - (double)InRockfordY * CellSize) * Size / CellSize) + (double)InRockfordY * CellSize);
-            Calc(OutSize, OutSizeY);
+            int X = ((OutRockfordX * CellSize - InRockfordX * CellSize) * Size / CellSize) + InRockfordX * CellSize;
+            int Y = ((OutRockfordY * CellSize - InRockfordY * CellSize) * Size / CellSize) + InRockfordY * CellSize;
+            Calc(X, Y);
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace BoulderDashPortal.Code
             
             if(Max!=0)
             {
-                MoveSize=(int)(CellSize*(double)Index/(double)Max);
+                MoveSize=(int)(CellSize*(double)Index/Max);
                 // An Index past Max would give a rectangle wider than the cell and a negative
                 // remainder width, so it is clamped.
                 if(MoveSize>CellSize) MoveSize=CellSize;
@@ -280,12 +280,12 @@ namespace BoulderDashPortal.Code
             // Same scaling as in eMoveingCalcDef.Calc, but with no clamp. An index above its max
             // gives a size above CellSize.
             if(AnimationIndexMax > 0)
-                AnimationSize= (int)(CellSize*(double)AnimationIndex/(double)AnimationIndexMax);
+                AnimationSize= (int)(CellSize*(double)AnimationIndex/AnimationIndexMax);
             else
                 AnimationSize=0;
 
             if(MoveIndexMax > 0)
-                MoveSize=(int)(CellSize*(double)MoveIndex/(double)MoveIndexMax);
+                MoveSize=(int)(CellSize*(double)MoveIndex/MoveIndexMax);
             else
                 MoveSize=0;
         }
@@ -444,8 +444,7 @@ namespace BoulderDashPortal.Code
         public void Record(bool Left, bool Right, bool Up, bool Down,
                                         bool Control, bool Shift)
         {
-            bool SwitchCode=false;
-            SwitchCode=(Left!=PLeft || Right!=PRight || PUp!=Up ||
+            bool SwitchCode=(Left!=PLeft || Right!=PRight || PUp!=Up ||
                                 PDown!=Down || PControl!=Control ||
                                 PShift!=Shift);
                 
@@ -521,9 +520,9 @@ namespace BoulderDashPortal.Code
             
             // A missing score reads as 0, so the first demo with a positive score is always
             // stored.
-            CurrentScore=XML.GetValue(CaveNode,"Score",(double)0);
+            CurrentScore=XML.GetValue(CaveNode,"Score",0.0);
             
-            if((double)CaveScore>CurrentScore)
+            if(CaveScore>CurrentScore)
             {
                 XML.SetValue(CaveNode,"Score",CaveScore.ToString());
                 XML.SetValue(CaveNode,"DateTime",System.DateTime.Now.ToString());
@@ -716,7 +715,7 @@ namespace BoulderDashPortal.Code
                     catch
                     {
                         // An unreadable default colour becomes opaque white.
-                        Item.ToColor.Set((byte) 255,(byte) 255,(byte) 255,(byte) 255);
+                        Item.ToColor.Set(255, 255, 255, 255);
                     }
                 }
             }

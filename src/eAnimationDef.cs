@@ -45,12 +45,10 @@ namespace BoulderDashPortal.Code
         {
             bool Result = false;
             XmlNode p;
-            int _AnimationID;
-            _AnimationID = (int)AnimationID;
 
             if(XML != null)
             {
-                p = XML.GetPath(null, "/Main/Animations/Animation", "ID=" + _AnimationID, false);
+                p = XML.GetPath(null, "/Main/Animations/Animation", "ID=" + (int)AnimationID, false);
                 if(p == null) return false; //! chyba
 
                 string Images = XML.GetValue(p, "Images");

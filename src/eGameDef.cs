@@ -140,8 +140,7 @@ namespace BoulderDashPortal.Code
             // Counts frames over each stretch longer than one second; FrameRate holds the count
             // from the last finished second.
             TS = DateTime.Now.Subtract(DT);
-            double T = TS.TotalMilliseconds;
-            if(T > 1000)
+            if(TS.TotalMilliseconds > 1000)
             {
                 FrameRate = Frames;
                 DT = DateTime.Now;
@@ -157,7 +156,7 @@ namespace BoulderDashPortal.Code
             {
                 // Flash fades from opaque to clear: alpha is 255 at index 0, about 128 halfway,
                 // and 16 at index 15 of 16; it stops when the index reaches FlashIndexMax.
-                int A = (int)(255 - (255 * FlashIndex / FlashIndexMax));
+                int A = 255 - (255 * FlashIndex / FlashIndexMax);
                 spriteBatch.Draw(Flash, new Rectangle(View.Xpos, View.Ypos, View.Width, View.Height), Color.FromNonPremultiplied(255, 255, 255, A));
                 FlashIndex++;
                 // FlashIndex is only reset when a cave is loaded with Init, so a second flash in
@@ -174,10 +173,10 @@ namespace BoulderDashPortal.Code
         {
             if(Font != null)
             {
-                spriteBatch.DrawString(Font, Caption, new Vector2((float)X, (float)Y), ColorCaption);
+                spriteBatch.DrawString(Font, Caption, new Vector2(X, Y), ColorCaption);
                 X += (int)Font.MeasureString(Caption).X;
                 if(RightAlign > 0) X += RightAlign - (int)Font.MeasureString(Value).X;
-                spriteBatch.DrawString(Font, Value, new Vector2((float)X, (float)Y), ColorValue);
+                spriteBatch.DrawString(Font, Value, new Vector2(X, Y), ColorValue);
             }
         }
 
@@ -287,7 +286,6 @@ namespace BoulderDashPortal.Code
         /// </summary>
         public void DrawEditor()
         {
-            int OffsetMax = (int)(Gfx.CellSize * (double)GameIndex / GameIndexMax);
             View.Calc(View.Xpx, View.Ypx);
 
             AnimationIndex++;
@@ -528,10 +526,8 @@ namespace BoulderDashPortal.Code
 
             if(Text != "")
             {
+                // The text is centred across the screen at the fixed height 47.
                 int X = (ScreenWidth / 2) - (int)(FontArial.MeasureString(Text).X / 2);
-                // X and Y are centred on the view, but the text is drawn at the fixed height 47
-                // with X only.
-                int Y = View.Ypos + (View.Height / 2) - (int)(FontArial.MeasureString(Text).Y / 2);
                 DrawText(FontArial_B, X, 47, Text, "", 0, ColorValue, ColorValue);
             }
         }

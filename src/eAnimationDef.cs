@@ -5,6 +5,17 @@ using System.Xml;
 
 namespace BoulderDashPortal.Code
 {
+    class eAnimationItemDef
+    {
+        public int X;
+        public int Y;
+        public eAnimationItemDef(int X, int Y)
+        {
+            // The parameters hide the fields, so "this." is required.
+            this.X = X;
+            this.Y = Y;
+        }
+    }
     class eAnimationDef
     {
         public int Index;

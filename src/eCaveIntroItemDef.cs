@@ -15,15 +15,4 @@ namespace BoulderDashPortal.Code
             this.Y = Y;
         }
     }
-    class eAnimationItemDef
-    {
-        public int X;
-        public int Y;
-        public eAnimationItemDef(int X, int Y)
-        {
-            // Same name hiding; "this." is required here too.
-            this.X = X;
-            this.Y = Y;
-        }
-    }
 }
